@@ -1,0 +1,3 @@
+namespace SytaNex;
+
+internal sealed record MastodonNotification(string Id, string Type, MastodonPost? Status);

@@ -1,0 +1,3 @@
+namespace SytaNex;
+
+internal sealed record MastodonToken(string AccessToken);

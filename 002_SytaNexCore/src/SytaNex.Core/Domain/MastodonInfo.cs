@@ -1,0 +1,6 @@
+namespace SytaNex;
+
+/// <summary>
+/// Server and hashtag for one Mastodon instance.
+/// </summary>
+public sealed record MastodonInfo(string Server, string Hashtag);

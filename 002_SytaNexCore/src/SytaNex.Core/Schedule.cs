@@ -1,0 +1,4 @@
+namespace SytaNex;
+
+// One day of a schedule.
+public sealed record ScheduleDay<T>(DateOnly Date, IReadOnlyList<T> Items);

@@ -1,0 +1,3 @@
+namespace SytaNex;
+
+public sealed record MessageResult(bool Sent, string To, string? Error, int Status);
