@@ -173,4 +173,28 @@ public partial class KeysWindow : Window
 			}
 		}
 	}
+
+	static
+	T?
+	FindChild<T>
+	(
+		DependencyObject parent
+	)
+	where T : DependencyObject
+	{
+		for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+		{
+			var child = VisualTreeHelper.GetChild(parent, i);
+			if (child is T found)
+			{
+				return found;
+			}
+			var deeper = FindChild<T>(child);
+			if (deeper != null)
+			{
+				return deeper;
+			}
+		}
+		return null;
+	}
 }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Web.WebView2.Core;
-using SytaNex.Core;
 
 namespace SytaNex.Desktop;
 
@@ -154,6 +153,31 @@ public partial class ReplaysView : UserControl, IArea
         }
         ShowList.SelectedItem = entry;
         await Open(entry);
+    }
+
+    /// <summary>Opens a replay in the player, from where the listener left off: its own recording
+    /// when there is one, otherwise Mixcloud's player.</summary>
+    private async Task Open(Entry entry)
+    {
+        Pause();
+        Close();
+        open = entry;
+        ready = failed = playing = heardOnce = false;
+        position = duration = 0;
+        resumeAt = Store.Settings.ReplayPositions.GetValueOrDefault(entry.Replay.Url);
+        PlayerHeading.Text = $"{entry.Replay.Title}, with {entry.Presenters}";
+        ContactButton.Content = "Get in touch with " + entry.Presenter.Name;
+        ContactButton.Visibility = entry.Presenter.CanMessage ? Visibility.Visible : Visibility.Collapsed;
+        UpdateControls();
+        if (RecordingFor(entry) is { } recording)
+            own = new ReplayAudio(recording, Dispatcher,
+                length => { ready = true; duration = length; UpdateControls(); }, OnState, FailUnderAudio);
+        else
+        {
+            await EnsureWeb();
+            Web.CoreWebView2.Navigate($"https://{PlayerHost}/player.html?feed=" + Uri.EscapeDataString(entry.Replay.Url));
+        }
+        PlayButton.Focus();
     }
 
     /// <summary>The scheduled show's own recording of this replay, if there is one; otherwise the

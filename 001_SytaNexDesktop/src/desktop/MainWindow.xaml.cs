@@ -229,8 +229,8 @@ public partial class MainWindow : Window
             ? Shared.Site.EscapeTitleAt(player.Hearing) is { } title
                 ? (title.Title, title.Start - TimeSpan.FromSeconds(3)) // the cut's start
                 : ((string, DateTimeOffset)?)null
-            : Shared.Site.ShowAt(player.Hearing) is var (played, _)
-                ? (played.Title, played.Start)
+            : Shared.Site.ShowAt(player.Hearing) is var (played, aired)
+                ? (played.Title, aired)
                 : ((string, DateTimeOffset)?)null;
         if (show is null)
         {

@@ -20,6 +20,6 @@ public static class ShowKind
 /// <summary>The order the replays page lists replays in.</summary>
 public enum ReplaySort
 {
-  Presenter,
-  Date,
+  ByPresenter,
+  ByDate,
 }

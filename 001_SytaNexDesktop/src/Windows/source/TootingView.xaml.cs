@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using SytaNex.Core;
 
 namespace SytaNex.Desktop;
 
@@ -207,6 +206,74 @@ public partial class TootingView : UserControl, IArea
             statuses[address] = found;
 
         return found;
+    }
+
+    /// Boost the selected post, or unboost it if that has been done already.
+    public Task BoostSelected() => ActOnSelected(async (signIn, status, _) =>
+    {
+        if (status.Reblogged)
+            await Shared.Mastodon.UnboostAsync(signIn, status);
+        else
+            await Shared.Mastodon.BoostAsync(signIn, status);
+
+        return (status with { Reblogged = !status.Reblogged }, status.Reblogged ? "Unboosted." : "Boosted.");
+    });
+
+    /// Favourite the selected post, or unfavourite it if that has been done already.
+    public Task FavouriteSelected() => ActOnSelected(async (signIn, status, _) =>
+    {
+        if (status.Favourited)
+            await Shared.Mastodon.UnfavouriteAsync(signIn, status);
+        else
+            await Shared.Mastodon.FavouriteAsync(signIn, status);
+
+        return (status with { Favourited = !status.Favourited }, status.Favourited ? "Unfavourited." : "Favourited.");
+    });
+
+    /// Report the selected post to the moderators, with a comment if the listener gives one.
+    private Task ReportSelected() => ActOnSelected(async (signIn, status, entry) =>
+    {
+        ReportPostWindow window = new(entry.Name) { Owner = Window.GetWindow(this) };
+
+        if (window.ShowDialog() != true)
+            return null;
+
+        await Shared.Mastodon.ReportAsync(signIn, status, window.Comment);
+        return (status, $"{entry.Name}'s post was reported to the moderators.");
+    });
+
+    /// What acting on a post takes: the selected post, a signed-in account, and the post as that account's
+    /// server knows it. The action gives the post's new state and what to say, or nothing when it wasn't done.
+    private async Task ActOnSelected(Func<MastodonSignIn, MastodonStatus, Entry, Task<(MastodonStatus, string)?>> act)
+    {
+        if (Selected is not { Post.Url: { } address } entry)
+            return;
+
+        MastodonSignIn? signIn = await NeedSignIn();
+
+        if (signIn is null)
+            return;
+
+        try
+        {
+            MastodonStatus? status = await Find(signIn, address);
+
+            if (status is null)
+            {
+                Announcer.Say("That post couldn't be found on your Mastodon server.");
+                return;
+            }
+
+            if (await act(signIn, status, entry) is var (now, said))
+            {
+                statuses[address] = now;
+                Announcer.Say(said);
+            }
+        }
+        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+        {
+            Announcer.Say("That couldn't be done. Check your connection and try again.");
+        }
     }
 
     public void OpenSelected()

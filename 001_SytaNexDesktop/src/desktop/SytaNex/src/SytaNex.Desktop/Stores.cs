@@ -52,7 +52,7 @@ public sealed class Settings
 
     public double Volume { get; set; } = 1;
 
-    /// <summary>How many minutes ahead of a favourited show to be told; empty means not at all.</summary>
+    /// <summary>The shows to be reminded of, 15 minutes before they start, by their ids; empty means none.</summary>
     public List<int> Reminders { get; set; } = [];
 
     /// <summary>Where the window was left.</summary>

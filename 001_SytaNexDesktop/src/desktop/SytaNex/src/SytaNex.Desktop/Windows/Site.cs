@@ -1,7 +1,6 @@
 using System.Net.Http;
 using System.Text.Json;
 using System.Windows.Threading;
-using SytaNex.Core;
 
 namespace SytaNex.Desktop;
 
