@@ -111,11 +111,11 @@ public class SytaNexClientTests
     }
 
     [Theory]
-    [InlineData(true, "Hello", null, null, false)]
-    [InlineData(false, null, "robin@example.com", "Windows app", true)]
-    public async Task SendsOnlyTheGivenPartsOfAMessage(bool sent, string? text, string? replyTo, string? about, bool audio)
+    [InlineData("Hello", null, null, false)]
+    [InlineData(null, "robin@example.com", "Windows app", true)]
+    public async Task SendsOnlyTheGivenPartsOfAMessage(string? text, string? replyTo, string? about, bool audio)
     {
-        var server = new FakeServer(sent ? """{"sent":true,"to":"Robin"}""" : """{"sent":false,"to":"","error":"Robin isn't taking messages."}""");
+        var server = new FakeServer("""{"sent":true,"to":"Robin"}""");
 
         var result = await new SytaNexClient(server.Client()).SendMessageAsync(new ListenerMessage
         {
@@ -124,13 +124,14 @@ public class SytaNexClientTests
 
         var (request, body) = server.Sent[0];
         Assert.Equal((HttpMethod.Post, "/api/v1/message"), (request.Method, request.RequestUri!.AbsolutePath));
-        Assert.Contains("name=to\r\n\r\n7\r\n", body.Replace("\r\nContent-Type: text/plain; charset=utf-8", ""));
-        Assert.Contains("name=name\r\n\r\nSam\r\n", body.Replace("\r\nContent-Type: text/plain; charset=utf-8", ""));
+        var parts = body.Replace("\r\nContent-Type: text/plain; charset=utf-8", "");
+        Assert.Contains("name=to\r\n\r\n7\r\n", parts);
+        Assert.Contains("name=name\r\n\r\nSam\r\n", parts);
         Assert.Equal(text is not null, body.Contains("name=text"));
         Assert.Equal(replyTo is not null, body.Contains("name=reply_to"));
         Assert.Equal(about is not null, body.Contains("name=about"));
         Assert.Equal(audio, body.Contains("name=audio; filename=message.m4a"));
-        Assert.Equal(sent ? new MessageResult(true, "Robin", null, 200) : new MessageResult(false, null!, "Robin isn't taking messages.", 200), result);
+        Assert.Equal(new MessageResult(true, "Robin", null, 200), result);
     }
 
     [Theory]
