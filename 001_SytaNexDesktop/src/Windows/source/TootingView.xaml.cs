@@ -132,7 +132,11 @@ public partial class TootingView : UserControl, IArea
         if (e.Key == Key.Enter && Keyboard.Modifiers == ModifierKeys.Control)
         {
             e.Handled = true;
-            _ = PostAsync();
+
+            // The same as pressing Post, which can't be pressed while a post is still being sent.
+            if (PostButton.IsEnabled)
+                _ = PostAsync();
+
             return;
         }
 

@@ -21,6 +21,7 @@ public sealed class StreamPlayer
 	private string? url;
 	private bool wanted;
 	private bool closed;       // the player is gone; completions may still arrive
+	private bool paused;       // a live stream stopped by Pause, to open again on resume
 	private int retries;
 
 	/// How many seconds behind the live edge still count as live.
@@ -107,6 +108,7 @@ public sealed class StreamPlayer
 
 	private async Task Open()
 	{
+		this.paused = false;
 		var given = new Uri(this.url!);
 		Windows.Media.Core.MediaSource source;
 		if (this.Rewindable)
@@ -142,6 +144,11 @@ public sealed class StreamPlayer
 	public void TogglePlay()
 	{
 		if (this.IsPlaying) this.Pause();
+		else if (this.paused)
+		{
+			this.wanted = true;
+			_ = this.Open();
+		}
 		else if (this.media.Source is not null)
 		{
 			this.wanted = true;
@@ -151,17 +158,23 @@ public sealed class StreamPlayer
 
 	/// Stops the sound while keeping the player's place: over a window there
 	/// is something to pause *through*, so this pauses. Over a plain live
-	/// stream there is nothing to hold the place, so it is an ordinary stop.
+	/// stream there is nothing to hold the place, so it is an ordinary stop,
+	/// and resuming tunes in again.
 	public void Pause()
 	{
 		if (this.Rewindable) this.media.Pause();
-		else this.Stop();
+		else
+		{
+			this.Stop();
+			this.paused = true;
+		}
 		this.Raise();
 	}
 
 	public void Stop()
 	{
 		this.wanted = false;
+		this.paused = false;
 		this.media.Pause();
 		this.media.Source = null;
 		this.item = null;
