@@ -11,14 +11,14 @@ namespace SytaNex;
 /// </summary>
 public sealed class MastodonClient
 {
-    private readonly HttpClient gh;
+    private readonly HttpClient http;
 
     /// <summary>What we ask for: read, post, favourite and report; nothing about lists, follows or mutes.</summary>
     public const string Scopes = "read:accounts read:search write:statuses write:favourites write:reports";
 
     public MastodonClient(HttpClient http)
     {
-        gh = http;
+        this.http = http;
     }
 
     /// <summary>
@@ -32,7 +32,7 @@ public sealed class MastodonClient
         Uri server, string redirectUri, string clientName, string scopes,
         CancellationToken ct = default)
     {
-        using HttpResponseMessage reply = await gh.PostAsync(
+        using HttpResponseMessage reply = await http.PostAsync(
             new Uri(server, "api/v1/apps"),
             Form(("client_name", clientName), ("redirect_uris", redirectUri),
                  ("scopes", scopes), ("website", "https://sytanex.example")), ct);
@@ -55,7 +55,7 @@ public sealed class MastodonClient
     /// <returns>The same sign-in, now with its token and handle.</returns>
     public async Task<MastodonSignIn> FinishSignInAsync(MastodonSignIn signIn, string code, CancellationToken ct = default)
     {
-        using HttpResponseMessage reply = await gh.PostAsync(
+        using HttpResponseMessage reply = await http.PostAsync(
             new Uri(new Uri(signIn.Server), "oauth/token"),
             Form(("grant_type", "authorization_code"), ("code", code),
                  ("client_id", signIn.ClientId), ("client_secret", signIn.ClientSecret),
@@ -77,7 +77,7 @@ public sealed class MastodonClient
         if (signIn.Token is null) return;
         try
         {
-            using HttpResponseMessage _ = await gh.PostAsync(
+            using HttpResponseMessage _ = await http.PostAsync(
                 new Uri(new Uri(signIn.Server), "oauth/revoke"),
                 Form(("client_id", signIn.ClientId), ("client_secret", signIn.ClientSecret), ("token", signIn.Token)), ct);
         }
@@ -196,7 +196,7 @@ public sealed class MastodonClient
             Content = content,
         };
         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", signIn.Token);
-        return gh.SendAsync(request, ct);
+        return http.SendAsync(request, ct);
     }
 
     private static FormUrlEncodedContent Form(params (string Key, string Value)[] fields)

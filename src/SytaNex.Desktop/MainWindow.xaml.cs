@@ -355,10 +355,10 @@ public partial class MainWindow : Window
 
     public void GetInTouch()
     {
-        var mushroom = Shared.Site.Now?.Sytanex;
-        if (mushroom?.Presenter is not { } presenter || mushroom.CanMessage != true)
+        var sytanex = Shared.Site.Now?.Sytanex;
+        if (sytanex?.Presenter is not { } presenter || sytanex.CanMessage != true)
         {
-            Announcer.Say(mushroom?.Type == "pot"
+            Announcer.Say(sytanex?.Type == "pot"
                 ? "The Mushroom Pot is playing, so there's no presenter to message just now."
                 : "There's no presenter to message just now.");
             return;
@@ -437,7 +437,7 @@ public partial class MainWindow : Window
     private void Settings_Click(object sender, RoutedEventArgs e) => ShowSettings();
     private void Exit_Click(object sender, RoutedEventArgs e) => Close();
     private void PlayPause_Click(object sender, RoutedEventArgs e) => PlayPause();
-    private void PlayMushroom_Click(object sender, RoutedEventArgs e) => PlayStation("sytanex");
+    private void PlaySytaNex_Click(object sender, RoutedEventArgs e) => PlayStation("sytanex");
     private void PlayEscape_Click(object sender, RoutedEventArgs e) => PlayStation("escape");
     private void Back_Click(object sender, RoutedEventArgs e) => Skip(-30);
     private void Forward_Click(object sender, RoutedEventArgs e) => Skip(30);

@@ -50,7 +50,7 @@ public partial class ReplaysView : UserControl, IArea
           duration = await widget.getDuration();
           send({ type: 'ready', duration: Math.round(duration) });
         })();
-        window.mf = {
+        window.player = {
           toggle() { if (widget) widget.togglePlay(); },
           pause() { if (widget) widget.pause(); },
           async skip(s) { if (!widget) return; const p = await widget.getPosition(); widget.seek(Math.max(0, p + s)); },
@@ -291,26 +291,26 @@ public partial class ReplaysView : UserControl, IArea
             PlayFrom(at);
         }
         else if (own is not null) own.TogglePlay();
-        else Run("mf.toggle()");
+        else Run("player.toggle()");
     }
 
     public void Pause()
     {
         if (own is not null) own.Pause();
-        else Run("mf.pause()");
+        else Run("player.pause()");
     }
 
     private void PlayFrom(int seconds)
     {
         if (own is not null) own.PlayFrom(seconds);
-        else Run($"mf.playFrom({seconds})");
+        else Run($"player.playFrom({seconds})");
     }
 
     public void Skip(int seconds)
     {
         if (!heardOnce) return;
         if (own is not null) own.Skip(seconds);
-        else Run($"mf.skip({seconds})");
+        else Run($"player.skip({seconds})");
         Announcer.Say(seconds < 0 ? "Back 30 seconds." : "Forward 30 seconds.");
     }
 
@@ -332,7 +332,7 @@ public partial class ReplaysView : UserControl, IArea
     }
 
     private void Back_Click(object sender, RoutedEventArgs e) => Skip(-30);
-    private void Forward_Click(object sender, RoutedEventArgs e) => Skip(ShortestKept);
+    private void Forward_Click(object sender, RoutedEventArgs e) => Skip(30);
 
     private void Mixcloud_Click(object sender, RoutedEventArgs e)
     {

@@ -79,16 +79,16 @@ public sealed class Site
     {
         if (station == "escape")
             return (now.Escape.Show?.Title ?? "Mushroom Escape", now.Escape.Song);
-        var mfm = now.Sytanex;
-        var show = mfm.Type switch
+        var sytanex = now.Sytanex;
+        var show = sytanex.Type switch
         {
-            "show" when mfm.Show is not null && mfm.Presenter is not null => $"{mfm.Show.Title} with {mfm.Presenter.Name}",
-            "show" when mfm.Show is not null => mfm.Show.Title,
-            "dj" when mfm.Presenter is not null => mfm.Presenter.Name,
+            "show" when sytanex.Show is not null && sytanex.Presenter is not null => $"{sytanex.Show.Title} with {sytanex.Presenter.Name}",
+            "show" when sytanex.Show is not null => sytanex.Show.Title,
+            "dj" when sytanex.Presenter is not null => sytanex.Presenter.Name,
             "pot" => "The Mushroom Pot",
             _ => "Music",
         };
-        return (show, mfm.Song);
+        return (show, sytanex.Song);
     }
 
     /// <summary>What kind of show it is, in the schedule's own words.</summary>
