@@ -65,7 +65,7 @@ public partial class EscapeView : UserControl, IArea
     public void UpdatePlayer()
     {
         var player = Shared.Player;
-        bool playing = player.Station == "escape";
+        bool playing = player.Station == Stations.Escape;
         PlayButton.Content = playing && player.IsPlaying ? "Pause Mushroom Escape" : "Play Mushroom Escape";
         bool rewindable = playing && player.Rewindable && (player.IsPlaying || player.Behind > 0);
         BackButton.IsEnabled = ForwardButton.IsEnabled = StartButton.IsEnabled = rewindable;
@@ -124,14 +124,14 @@ public partial class EscapeView : UserControl, IArea
     }
 
     private void Play_Click(object sender, RoutedEventArgs e)
-        => ((Shared.Player.Station == "escape" && (Shared.Player.IsPlaying || Shared.Player.Behind > 0)) ? Main.PlayPause : (Action)(() => Shared.Play("escape")))();
+        => ((Shared.Player.Station == Stations.Escape && (Shared.Player.IsPlaying || Shared.Player.Behind > 0)) ? Main.PlayPause : (Action)(() => Shared.Play(Stations.Escape)))();
 
     private void Back_Click(object sender, RoutedEventArgs e) => Main.Skip(-30);
     private void Forward_Click(object sender, RoutedEventArgs e) => Main.Skip(30);
     private void Live_Click(object sender, RoutedEventArgs e) => Main.PlayLive();
     private void Start_Click(object sender, RoutedEventArgs e) => Main.StartOfShow();
     private void Sleep_Click(object sender, RoutedEventArgs e) => Main.ShowSleep();
-    private void Contact_Click(object sender, RoutedEventArgs e) => new MessageWindow(null, "escape") { Owner = Main }.ShowDialog();
+    private void Contact_Click(object sender, RoutedEventArgs e) => new MessageWindow(null, ListenerMessage.ToEscape) { Owner = Main }.ShowDialog();
 
     private void Page_Click(object sender, RoutedEventArgs e)
     {

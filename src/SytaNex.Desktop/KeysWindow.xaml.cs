@@ -165,11 +165,7 @@ public partial class KeysWindow : Window
 			{
 				list.SelectedIndex = 0;
 				list.UpdateLayout();
-				var item =
-				(
-					list.ItemContainerGenerator.ContainerFromIndex(0) as ListBoxItem
-				);
-				item?.Focus();
+				(list.ItemContainerGenerator.ContainerFromIndex(0) as ListBoxItem)?.Focus();
 			}
 		}
 	}

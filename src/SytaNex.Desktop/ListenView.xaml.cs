@@ -36,7 +36,7 @@ public partial class ListenView : UserControl, IArea
 		var lines = new List<string>();
 		switch (now.Type)
 		{
-			case "show":
+			case OnAirType.Show:
 				if (now.Show != null)
 				{
 					lines.Add($"{now.Show.Title}, {Site.KindText(now.Show.Kind)}");
@@ -44,11 +44,11 @@ public partial class ListenView : UserControl, IArea
 				}
 				else lines.Add("Music");
 				break;
-			case "dj":
+			case OnAirType.Dj:
 				if (now.Presenter != null) lines.Add($"{now.Presenter.Name} is on air");
 				else lines.Add("Music");
 				break;
-			case "pot":
+			case OnAirType.Pot:
 				lines.Add("The Mushroom Pot");
 				break;
 			default:
@@ -62,7 +62,7 @@ public partial class ListenView : UserControl, IArea
 		var messageable = presenter != null && now.CanMessage;
 		ContactButton.Visibility = messageable ? Visibility.Visible : Visibility.Collapsed;
 		ContactButton.Content = messageable ? $"Get in touch with {presenter!.Name}" : "Get in touch";
-		TootButton.Visibility = (presenter?.Mastodon != null && now.Type != "pot") ? Visibility.Visible : Visibility.Collapsed;
+		TootButton.Visibility = (presenter?.Mastodon != null && now.Type != OnAirType.Pot) ? Visibility.Visible : Visibility.Collapsed;
 		TootButton.Content = $"Toot {presenter?.Name}";
 		PageButton.Visibility = presenter?.Page != null ? Visibility.Visible : Visibility.Collapsed;
 		PageButton.Content = $"{presenter?.Name}'s web page";
@@ -72,7 +72,7 @@ public partial class ListenView : UserControl, IArea
 	public void UpdatePlayer()
 	{
 		var player = Shared.Player;
-		var mine = player.Station == "sytanex";
+		var mine = player.Station == Stations.SytaNex;
 		var playing = mine && player.IsPlaying;
 		PlayButton.Content = playing ? "Pause SytaNex" : "Play SytaNex";
 		var hasBack = (mine && player.Rewindable && (player.IsPlaying || player.Behind > 0));
@@ -90,8 +90,8 @@ public partial class ListenView : UserControl, IArea
 	void Play_Click(object sender, RoutedEventArgs e)
 	{
 		var player = Shared.Player;
-		if (player.Station == "sytanex" && (player.IsPlaying || player.Behind > 0)) { Main.PlayPause(); return; }
-		Shared.Play("sytanex");
+		if (player.Station == Stations.SytaNex && (player.IsPlaying || player.Behind > 0)) { Main.PlayPause(); return; }
+		Shared.Play(Stations.SytaNex);
 	}
 
 	void Back_Click(object sender, RoutedEventArgs e) => Main.Skip(-30);

@@ -84,11 +84,11 @@ public partial class MainWindow : Window
         }
         else if (ctrl && key == Key.M)
         {
-            PlayStation("sytanex");
+            PlayStation(Stations.SytaNex);
         }
         else if (ctrl && key == Key.E)
         {
-            PlayStation("escape");
+            PlayStation(Stations.Escape);
         }
         else if (ctrl && key == Key.B)
         {
@@ -157,7 +157,7 @@ public partial class MainWindow : Window
     private void PlayStation(string station)
     {
         Shared.Play(station);
-        GoArea(station == "escape" ? 4 : 0);
+        GoArea(station == Stations.Escape ? 4 : 0);
     }
 
     public void PlayPause()
@@ -225,7 +225,7 @@ public partial class MainWindow : Window
             Announcer.Say("Play the station first.");
             return;
         }
-        var show = player.Station == "escape"
+        var show = player.Station == Stations.Escape
             ? Shared.Site.EscapeTitleAt(player.Hearing) is { } title
                 ? (title.Title, title.Start - TimeSpan.FromSeconds(3)) // the cut's start
                 : ((string, DateTimeOffset)?)null
@@ -262,7 +262,7 @@ public partial class MainWindow : Window
         var (title, song) = Site.Describe(now, station);
         var text = $"{(player.IsPlayingStation(station) ? "Playing" : "On")} {Stations.Name(station)}: {title}.";
         if (song != null) text += " Song: " + song + ".";
-        if (station == "sytanex" && site.ShowAt(DateTimeOffset.Now) is var (show, started))
+        if (station == Stations.SytaNex && site.ShowAt(DateTimeOffset.Now) is var (show, started))
         {
             var left = show.Next.End - show.Next.Start - (DateTimeOffset.Now - started);
             if (left > TimeSpan.Zero) text += $" {Site.Duration((int)left.TotalSeconds)} left of {show.Title}.";
@@ -277,7 +277,7 @@ public partial class MainWindow : Window
         if (Shared.Site.Now is { } now)
         {
             var player = Shared.Player;
-            var station = player.IsPlaying ? player.Station : "sytanex";
+            var station = player.IsPlaying ? player.Station : Stations.SytaNex;
             if (before != null && Store.Settings.AnnounceSongs && !player.IsBehind && !Replays.IsPlaying
                 && Site.Describe(before, station) is var (was, song))
             {
@@ -358,12 +358,12 @@ public partial class MainWindow : Window
         var sytanex = Shared.Site.Now?.Sytanex;
         if (sytanex?.Presenter is not { } presenter || sytanex.CanMessage != true)
         {
-            Announcer.Say(sytanex?.Type == "pot"
+            Announcer.Say(sytanex?.Type == OnAirType.Pot
                 ? "The Mushroom Pot is playing, so there's no presenter to message just now."
                 : "There's no presenter to message just now.");
             return;
         }
-        new MessageWindow(presenter, "on-air") { Owner = this }.ShowDialog();
+        new MessageWindow(presenter, ListenerMessage.OnAir) { Owner = this }.ShowDialog();
     }
 
     private void NewPost()
@@ -437,8 +437,8 @@ public partial class MainWindow : Window
     private void Settings_Click(object sender, RoutedEventArgs e) => ShowSettings();
     private void Exit_Click(object sender, RoutedEventArgs e) => Close();
     private void PlayPause_Click(object sender, RoutedEventArgs e) => PlayPause();
-    private void PlaySytaNex_Click(object sender, RoutedEventArgs e) => PlayStation("sytanex");
-    private void PlayEscape_Click(object sender, RoutedEventArgs e) => PlayStation("escape");
+    private void PlaySytaNex_Click(object sender, RoutedEventArgs e) => PlayStation(Stations.SytaNex);
+    private void PlayEscape_Click(object sender, RoutedEventArgs e) => PlayStation(Stations.Escape);
     private void Back_Click(object sender, RoutedEventArgs e) => Skip(-30);
     private void Forward_Click(object sender, RoutedEventArgs e) => Skip(30);
     private void Live_Click(object sender, RoutedEventArgs e) => PlayLive();
@@ -470,7 +470,7 @@ public partial class MainWindow : Window
     }
     private void Keys_Click(object sender, RoutedEventArgs e) => ShowKeys();
     private void Help_Click(object sender, RoutedEventArgs e) => new HelpWindow { Owner = this }.ShowDialog();
-    private void Report_Click(object sender, RoutedEventArgs e) => new MessageWindow(null, "app") { Owner = this }.ShowDialog();
+    private void Report_Click(object sender, RoutedEventArgs e) => new MessageWindow(null, ListenerMessage.ToApp) { Owner = this }.ShowDialog();
     private void RestartToUpdate_Click(object sender, RoutedEventArgs e)
     {
         if (Updates.Ready == null)

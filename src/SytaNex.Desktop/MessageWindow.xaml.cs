@@ -113,13 +113,13 @@ public partial class MessageWindow : Window
             ? Visibility.Visible
             : Visibility.Collapsed;
 
-        if (to == "app")
+        if (to == ListenerMessage.ToApp)
         {
             Title = "Report a problem";
             AboutText.Text = "Tell the app's maker what went wrong, and what you were doing. Your Windows version and the app's version go with it.";
             MessageLabel.Content = "_What happened:";
         }
-        else if (to == "escape")
+        else if (to == ListenerMessage.ToEscape)
         {
             Title = "Contact Mushroom Escape";
             AboutText.Text = "Your message goes to the Mushroom Escape team.";
@@ -127,7 +127,7 @@ public partial class MessageWindow : Window
         else
         {
             Title = "Get in touch with " + presenter?.Name;
-            AboutText.Text = to == "on-air"
+            AboutText.Text = to == ListenerMessage.OnAir
                 ? "Your message goes to " + presenter?.Name + ", who's on air now."
                 : "Your message goes to " + presenter?.Name + ".";
         }
@@ -148,7 +148,7 @@ public partial class MessageWindow : Window
             }
         };
 
-        Loaded += (_, _) => (NameBox.Text.Length == 0 ? (FrameworkElement)NameBox : MessageBox).Focus();
+        Loaded += (_, _) => (NameBox.Text.Length == 0 ? NameBox : MessageBox).Focus();
         Closed += (_, _) => { ForgetReview(); _ = StopRecording(); };
     }
 
@@ -325,7 +325,7 @@ public partial class MessageWindow : Window
 
         SendButton.IsEnabled = false;
         Announcer.Say("Sending…");
-        if (to == "app")
+        if (to == ListenerMessage.ToApp)
         {
             if (App.LatestProblem() is { } problem) text += "\n\nThe latest problem the app noted:\n" + problem;
         }
@@ -339,13 +339,13 @@ public partial class MessageWindow : Window
             ReplyTo = Store.Settings.Email,
             Text = text.Length > 0 ? text : null,
             Audio = audio,
-            About = to == "app" ? "Windows app version " + Updates.Running + ", " + Environment.OSVersion.VersionString : null,
+            About = to == ListenerMessage.ToApp ? "Windows app version " + Updates.Running + ", " + Environment.OSVersion.VersionString : null,
         }, CancellationToken.None);
         SendButton.IsEnabled = true;
 
         if (result.Sent)
         {
-            Announcer.Say(to == "app"
+            Announcer.Say(to == ListenerMessage.ToApp
                 ? "Thanks: your report has been sent."
                 : "Message sent" + (result.To is not null ? " to " + result.To : "") + ".");
             DialogResult = true;

@@ -39,11 +39,11 @@ public static class Shared
         var streams = Site.Station?.Streams;
         if (streams is null)
         {
-            Announcer.Say("SytaNex couldn't be reached. Check your connection; the app will keep trying.");
+            Announcer.Say(Site.CantReach);
             return;
         }
         StartedAudio("live");
-        if (station == "escape")
+        if (station == Stations.Escape)
             Player.Play(station, streams.Escape, streams.EscapeTimeshift);
         else
             Player.Play(station, streams.Sytanex, streams.SytanexTimeshift);

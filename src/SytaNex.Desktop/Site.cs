@@ -77,15 +77,15 @@ public sealed class Site
     /// <summary>What a moment was called on SytaNex: a show with its presenter, a DJ, the pot, or music.</summary>
     public static (string show, string song) Describe(NowPlaying now, string station)
     {
-        if (station == "escape")
+        if (station == Stations.Escape)
             return (now.Escape.Show?.Title ?? "Mushroom Escape", now.Escape.Song);
         var sytanex = now.Sytanex;
         var show = sytanex.Type switch
         {
-            "show" when sytanex.Show is not null && sytanex.Presenter is not null => $"{sytanex.Show.Title} with {sytanex.Presenter.Name}",
-            "show" when sytanex.Show is not null => sytanex.Show.Title,
-            "dj" when sytanex.Presenter is not null => sytanex.Presenter.Name,
-            "pot" => "The Mushroom Pot",
+            OnAirType.Show when sytanex.Show is not null && sytanex.Presenter is not null => $"{sytanex.Show.Title} with {sytanex.Presenter.Name}",
+            OnAirType.Show when sytanex.Show is not null => sytanex.Show.Title,
+            OnAirType.Dj when sytanex.Presenter is not null => sytanex.Presenter.Name,
+            OnAirType.Pot => "The Mushroom Pot",
             _ => "Music",
         };
         return (show, sytanex.Song);
@@ -94,8 +94,8 @@ public sealed class Site
     /// <summary>What kind of show it is, in the schedule's own words.</summary>
     public static string KindText(string kind) => kind switch
     {
-        "live" => "live",
-        "replay" => "a replay",
+        ShowKind.Live => "live",
+        ShowKind.Replay => "a replay",
         _ => "pre-recorded",
     };
 

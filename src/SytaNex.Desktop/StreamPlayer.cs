@@ -198,7 +198,7 @@ public sealed class StreamPlayer
 		var session = this.media.PlaybackSession;
 		var moved = session.Position + TimeSpan.FromSeconds(seconds);
 		if (seconds < 0 && session.Position - earliest < TimeSpan.FromSeconds(2)) return false;
-		if (seconds > 0 && edge - session.Position < TimeSpan.FromSeconds(10)) return false;
+		if (seconds > 0 && edge - session.Position < TimeSpan.FromSeconds(LiveSlack)) return false;
 		session.Position = moved < earliest ? earliest : moved > edge ? edge : moved;
 		this.Raise();
 		return true;
