@@ -320,7 +320,7 @@ public partial class MainWindow : Window
         if (sleep.ShowDialog() != true) return;
         sleepAt = sleep.Minutes switch
         {
-            -1 when Shared.Site.ShowAt(Shared.Player.Hearing) is var (show, began) => began + (show.Next.End - show.Next.Start),
+            -1 when Shared.Site.ShowAt(Shared.Player.Hearing) is var (show, began) => began + (show.Next.End - show.Next.Start) + (DateTimeOffset.Now - Shared.Player.Hearing),
             -1 => null,
             0 => null,
             var minutes => DateTimeOffset.Now.AddMinutes(minutes),

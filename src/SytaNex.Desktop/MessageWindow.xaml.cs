@@ -186,6 +186,7 @@ public partial class MessageWindow : Window
             // work", so that's what it gets said back as.
             capture?.Dispose();
             capture = null;
+            if (resumeLive) { resumeLive = false; Shared.Player.TogglePlay(); }
             VoiceText.Text = "Your microphone couldn't be used. Check that one is plugged in, and that Windows lets apps use it (Settings, Privacy and security, Microphone).";
             Announcer.Say(VoiceText.Text);
         }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
@@ -174,8 +175,16 @@ public partial class ReplaysView : UserControl, IArea
                 length => { ready = true; duration = length; UpdateControls(); }, OnState, FailUnderAudio);
         else
         {
-            await EnsureWeb();
-            Web.CoreWebView2.Navigate($"https://{PlayerHost}/player.html?feed=" + Uri.EscapeDataString(entry.Replay.Url));
+            try
+            {
+                await EnsureWeb();
+                Web.CoreWebView2.Navigate($"https://{PlayerHost}/player.html?feed=" + Uri.EscapeDataString(entry.Replay.Url));
+            }
+            catch (Exception e) when (e is WebView2RuntimeNotFoundException or COMException)
+            {
+                failed = true;
+                UpdateControls();
+            }
         }
         PlayButton.Focus();
     }

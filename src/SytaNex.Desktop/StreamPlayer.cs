@@ -23,6 +23,7 @@ public sealed class StreamPlayer
 	private bool closed;       // the player is gone; completions may still arrive
 	private bool paused;       // a live stream stopped by Pause, to open again on resume
 	private int retries;
+	private int opens;         // so a retry knows whether the stream was opened again while it waited
 
 	/// How many seconds behind the live edge still count as live.
 	public const int LiveSlack = 10;
@@ -109,6 +110,7 @@ public sealed class StreamPlayer
 	private async Task Open()
 	{
 		this.paused = false;
+		this.opens++;
 		var given = new Uri(this.url!);
 		Windows.Media.Core.MediaSource source;
 		if (this.Rewindable)
@@ -136,8 +138,9 @@ public sealed class StreamPlayer
 	{
 		if (!this.wanted || this.url is null) return;
 		this.Raise();
+		var opened = this.opens;
 		await Task.Delay(TimeSpan.FromSeconds(this.retries++ < 3 ? 3 : 30));
-		if (this.wanted) await this.Open();
+		if (this.wanted && this.opens == opened) await this.Open();
 	}
 
 	/// The stop/resume button.
@@ -267,7 +270,7 @@ public sealed class StreamPlayer
 	private void Raise() => this.dispatcher.BeginInvoke(new Action(() =>
 	{
 		if (this.closed) return;
-		if (this.IsPlaying) this.retries = 0;
+		if (this.IsPlaying && !this.IsConnecting) this.retries = 0;
 		this.Changed?.Invoke();
 	}));
 }
