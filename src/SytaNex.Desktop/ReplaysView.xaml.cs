@@ -180,11 +180,7 @@ public partial class ReplaysView : UserControl, IArea
                 await EnsureWeb();
                 Web.CoreWebView2.Navigate($"https://{PlayerHost}/player.html?feed=" + Uri.EscapeDataString(entry.Replay.Url));
             }
-            catch (Exception e) when (e is WebView2RuntimeNotFoundException or COMException)
-            {
-                failed = true;
-                UpdateControls();
-            }
+            catch (Exception e) when (e is WebView2RuntimeNotFoundException or COMException) { FailUnderAudio(); }
         }
         PlayButton.Focus();
     }
